@@ -26,7 +26,7 @@ internal class AddFeedCommand : Command
             ? Path.Join(currentPath, "\\_Template\\Feed")
             : Path.Join(userProfilePath, $"\\.dotnet\\tools\\.store\\grassfeedertool\\{version}\\grassfeedertool\\{version}\\tools\\net7.0\\any\\_Template\\Feed");
 
-        var csproj = Directory.GetFiles(projectDir, "grassfeeder*.csproj", SearchOption.TopDirectoryOnly).FirstOrDefault();
+        var csproj = Directory.GetFiles(projectDir, "grassfeeder*.csproj", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive }).FirstOrDefault();
         // The project file name must start with "grassfeeder", and the split below uses its second
         // dot-separated part as the project name, e.g. "GrassFeeder.Weather.csproj" gives
         // "Weather".

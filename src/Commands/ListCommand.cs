@@ -13,7 +13,7 @@ internal class ListCommand : Command
     {
         var currentPath = Directory.GetCurrentDirectory();
         projectDir = string.IsNullOrWhiteSpace(projectDir) ? currentPath : projectDir;
-        var csproj = Directory.GetFiles(projectDir, "grassfeeder*.csproj", SearchOption.TopDirectoryOnly);
+        var csproj = Directory.GetFiles(projectDir, "grassfeeder*.csproj", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive });
         if (csproj.Length < 1)
         {
             Console.Error.WriteLine(
