@@ -24,7 +24,7 @@ internal class AddFeedCommand : Command
         // version.
         var templatePath = debug
             ? Path.Join(currentPath, "\\_Template\\Feed")
-            : Path.Join(userProfilePath, $"\\.dotnet\\tools\\.store\\grassfeedertool\\{version}\\grassfeedertool\\{version}\\tools\\net7.0\\any\\_Template\\Feed");
+            : Path.Join(userProfilePath, $"/.dotnet/tools/.store/grassfeedertool/{version}/grassfeedertool/{version}/tools/net7.0/any/_Template/Feed");
 
         var csproj = Directory.GetFiles(projectDir, "grassfeeder*.csproj", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive }).FirstOrDefault();
         // The project file name must start with "grassfeeder", and the split below uses its second

@@ -21,7 +21,7 @@ internal class AddProjectCommand : Command
         var userProfilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         var templatePath = debug
             ? Path.Join(currentPath, "\\_Template\\Project")
-            : Path.Join(userProfilePath, $"\\.dotnet\\tools\\.store\\grassfeedertool\\{version}\\grassfeedertool\\{version}\\tools\\net7.0\\any\\_Template\\Project");
+            : Path.Join(userProfilePath, $"/.dotnet/tools/.store/grassfeedertool/{version}/grassfeedertool/{version}/tools/net7.0/any/_Template/Project");
 
         var solutionFile = Directory.GetFiles(solutionDir, "GrassFeeder.sln", SearchOption.TopDirectoryOnly);
         if (solutionFile.Length < 1 && debug == false)
@@ -31,9 +31,12 @@ internal class AddProjectCommand : Command
             return;
         }
 
-        // Runs before the blank-name check, so an empty name throws here instead of printing the
-        // validation message.
-        projectName = char.ToUpper(projectName[0]) + projectName.Substring(1);
+        // Capitalises the first letter, e.g. "weather" becomes "Weather"; a blank name is left to
+        // the check below.
+        if (!string.IsNullOrWhiteSpace(projectName))
+        {
+            projectName = char.ToUpper(projectName[0]) + projectName.Substring(1);
+        }
         var loweredName = projectName.ToLower();
         if (!force)
         {
@@ -46,9 +49,7 @@ internal class AddProjectCommand : Command
         }
 
         var completeProjectName = $"GrassFeeder.{projectName}";
-        // This check is relative to the working directory, not to solutionDir, so -p does not
-        // change where it looks.
-        if (Directory.Exists("./" + completeProjectName))
+        if (Directory.Exists(Path.Join(solutionDir, completeProjectName)))
         {
             Console.Error.WriteLine("Project already exists.");
             return;
@@ -134,9 +135,8 @@ internal class AddProjectCommand : Command
                 index++;
             }
 
-            // Skips the insert when any line already mentions the name, which also matches longer
-            // names that contain it.
-            if (!lines.Any(l => l.Contains(completeProjectName)))
+            // Skips the insert when a line already holds the quoted project name.
+            if (!lines.Any(l => l.Contains($"\"{completeProjectName}\"")))
             {
                 // Insert the new project entry before the last C# project entry
                 lines.Insert(lastCsProjectGuidIndex, projectEntry);

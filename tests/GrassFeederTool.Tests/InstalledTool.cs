@@ -30,6 +30,28 @@ public sealed class InstalledTool
         return dir;
     }
 
+    /// <summary>
+    /// A folder with a GrassFeeder.sln that holds one C# project, GrassFeeder.WeatherStation.
+    /// </summary>
+    public static string NewSolution()
+    {
+        var dir = Scratch();
+        File.WriteAllText(Path.Join(dir, "GrassFeeder.sln"), """
+            Microsoft Visual Studio Solution File, Format Version 12.00
+            Project("{9A19103F-16F7-4668-BE54-9A1E7A4F7556}") = "GrassFeeder.WeatherStation", "GrassFeeder.WeatherStation\GrassFeeder.WeatherStation.csproj", "{E5886649-1311-4B06-8AE7-7E3E9699793A}"
+            EndProject
+            Global
+            EndGlobal
+            """);
+        return dir;
+    }
+
+    /// <summary>
+    /// Every file below the folder with its text, to tell whether a command changed anything.
+    /// </summary>
+    public static Dictionary<string, string> Snapshot(string dir) =>
+        Directory.GetFiles(dir, "*", SearchOption.AllDirectories).ToDictionary(f => f, File.ReadAllText);
+
     public (string Out, string Err) Run(string workDir, params string[] args) =>
         Start(Path.Join(_home, ".dotnet", "tools", "grassfeeder"), workDir, args);
 

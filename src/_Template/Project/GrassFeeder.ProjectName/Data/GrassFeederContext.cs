@@ -1,0 +1,7 @@
+namespace GrassFeeder.ProjectName.Data
+{
+    public class GrassFeederContext
+    {
+        //public DbSet<REMOVE>
+    }
+}
