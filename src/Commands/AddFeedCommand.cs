@@ -58,13 +58,22 @@ internal class AddFeedCommand : Command
             }
         }
 
+        // Every template file is checked before anything is created, so an existing or partly
+        // existing feed is left as it is.
+        var templateFiles = Directory.GetFiles(templatePath, "*.*", SearchOption.AllDirectories);
+        if (templateFiles.Any(f => File.Exists(f.Replace(templatePath, projectDir).Replace("FeedName", feedName))))
+        {
+            Console.Error.WriteLine("Feed already exists.");
+            return;
+        }
+
         var templateDirectories = Directory.GetDirectories(templatePath, "*", SearchOption.AllDirectories);
-        CreateDirectoriesAndFiles(feedName, templatePath, templateDirectories, projectDir, projectName, includeMediaDownloader, skipCreate);
+        CreateDirectoriesAndFiles(feedName, templatePath, templateDirectories, projectDir, projectName, cronExpression, includeMediaDownloader, skipCreate);
         
         Console.WriteLine($"\nSuccessfully created {feedName}Feed!");
     }
 
-    private static void CreateDirectoriesAndFiles(string feedName, string templatePath, string[] templateDirectories, string workingDir, string projectName, bool includeMediaDownloader, bool skipCreate)
+    private static void CreateDirectoriesAndFiles(string feedName, string templatePath, string[] templateDirectories, string workingDir, string projectName, string cronExpression, bool includeMediaDownloader, bool skipCreate)
     {
         foreach (var templateDirectory in templateDirectories)
         {
@@ -79,13 +88,6 @@ internal class AddFeedCommand : Command
             }
 
             string[] files = Directory.GetFiles(templateDirectory, "*.*", SearchOption.TopDirectoryOnly);
-            // The existence check runs per directory before copying, so when it finds an existing
-            // file, directories already processed keep their copies.
-            if (files.Any(f => File.Exists(Path.Join(dirToCreate, Path.GetFileName(f)).Replace("FeedName", feedName))))
-            {
-                Console.Error.WriteLine("Feed already exists.");
-                return;
-            }
             foreach (var file in files)
             {
                 var fileToPath = Path.Join(dirToCreate, Path.GetFileName(file)).Replace("FeedName", feedName);
@@ -97,6 +99,9 @@ internal class AddFeedCommand : Command
                     
                     string text = File.ReadAllText(fileToPath);
                     text = text.Replace("FeedName", feedName);
+                    text = text.Replace("ProjectName", projectName);
+                    text = text.Replace("feedname", feedName.ToLower());
+                    text = text.Replace("CronExpression", cronExpression);
                     
                     // Without the media downloader, these exact text fragments are removed from
                     // the downloader template, so they must match the template byte for byte.
@@ -126,17 +131,17 @@ internal class AddFeedCommand : Command
         if (!skipCreate)
         {
             UpdateContext(
-                Directory.GetFiles(workingDir, "Data\\GrassFeederContext.cs", SearchOption.AllDirectories).First(), 
+                Directory.GetFiles(workingDir, "Data/GrassFeederContext.cs", SearchOption.AllDirectories).First(), 
                 feedName, 
                 projectName);
         
             UpdateStorageConfiguration(
-                Directory.GetFiles(workingDir, "Storages\\StorageConfiguration.cs", SearchOption.AllDirectories).First(), 
+                Directory.GetFiles(workingDir, "Storages/StorageConfiguration.cs", SearchOption.AllDirectories).First(), 
                 feedName, 
                 projectName);
         
             UpdateApiServices(
-                Directory.GetFiles(workingDir, "Extensions\\ServicesExtensions.cs", SearchOption.AllDirectories).First(), 
+                Directory.GetFiles(workingDir, "Extensions/ServicesExtensions.cs", SearchOption.AllDirectories).First(), 
                 feedName, 
                 projectName);
         }
@@ -169,16 +174,16 @@ internal class AddFeedCommand : Command
         }
         // Exact-line checks make a rerun leave the file unchanged rather than adding duplicate
         // lines.
-        if (!lines.Contains(usingText))
-        {
-            // The using line goes in at the top, which shifts the saved index by one, so the DbSet
-            // is inserted just before the last existing DbSet rather than after it.
-            lines.Insert(0, usingText);
-        }
         if (!lines.Contains(dbSetText))
         {
             // With no existing DbSet the index stays -1, so the line is inserted at the very top.
             lines.Insert(lastDbSetIndex + 1, dbSetText);
+        }
+        // The using line goes in at the top only after the DbSet, so it does not shift the saved
+        // index.
+        if (!lines.Contains(usingText))
+        {
+            lines.Insert(0, usingText);
         }
         // The template's placeholder comment line is removed once a real entry exists.
         var removableLine = lines.Where(l => l.Contains("//public DbSet<REMOVE>")).FirstOrDefault();
@@ -214,15 +219,15 @@ internal class AddFeedCommand : Command
                 index++;
             }
         }
+        if (!lines.Contains(serviceText))
+        {
+            // As in the context: the service line goes in after the last AddScoped line, or at the
+            // top if none is found, before the using line shifts the lines.
+            lines.Insert(lastServiceIndex + 1, serviceText);
+        }
         if (!lines.Contains(usingText))
         {
             lines.Insert(0, usingText);
-        }
-        if (!lines.Contains(serviceText))
-        {
-            // Same index shift as the context: the service line lands just before the last
-            // AddScoped line, or at the top if none is found.
-            lines.Insert(lastServiceIndex + 1, serviceText);
         }
         var removableLine = lines.Where(l => l.Contains("//services.AddScoped<REMOVE>")).FirstOrDefault();
         if (removableLine != null)
@@ -262,18 +267,19 @@ internal class AddFeedCommand : Command
             }
         }
 
-        // Each using is inserted at index 0, so the second one ends up above the first.
+        if (!lines.Contains(serviceText))
+        {
+            lines.Insert(lastServiceIndex + 1, serviceText);
+        }
+
+        // Each using is inserted at index 0, after the service line, so the second one ends up
+        // above the first.
         foreach (var usingText in usingTexts)
         {
             if (!lines.Contains(usingText))
             {
                 lines.Insert(0, usingText);
             }
-        }
-        
-        if (!lines.Contains(serviceText))
-        {
-            lines.Insert(lastServiceIndex + 1, serviceText);
         }
         var removableLine = lines.Where(l => l.Contains("//services.AddScoped<REMOVE>")).FirstOrDefault();
         if (removableLine != null)

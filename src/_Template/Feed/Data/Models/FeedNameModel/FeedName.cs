@@ -1,0 +1,6 @@
+namespace GrassFeeder.ProjectName.Data.Models.FeedNameModel
+{
+    public class FeedName
+    {
+    }
+}

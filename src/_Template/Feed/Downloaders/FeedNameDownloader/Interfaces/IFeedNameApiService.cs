@@ -1,0 +1,6 @@
+namespace GrassFeeder.ProjectName.Downloaders.FeedNameDownloader.Interfaces
+{
+    public interface IFeedNameApiService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace GrassFeeder.ProjectName.Downloaders.FeedNameDownloader.Services
+{
+    public class FeedNameApiService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace GrassFeeder.ProjectName.Feeders
+{
+    public class FeedNameFeeder
+    {
+        public const string Cron = "CronExpression";
+    }
+}

@@ -1,0 +1,6 @@
+namespace GrassFeeder.ProjectName.Storages
+{
+    public class FeedNameStorage
+    {
+    }
+}
