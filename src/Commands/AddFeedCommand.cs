@@ -23,10 +23,12 @@ internal class AddFeedCommand : Command
         // The non-debug path assumes the global tool store layout, keyed twice by the running
         // version.
         var templatePath = debug
-            ? Path.Join(currentPath, "\\_Template\\Feed")
+            ? Path.Join(currentPath, "/_Template/Feed")
             : Path.Join(userProfilePath, $"/.dotnet/tools/.store/grassfeedertool/{version}/grassfeedertool/{version}/tools/net7.0/any/_Template/Feed");
 
-        var csproj = Directory.GetFiles(projectDir, "grassfeeder*.csproj", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive }).FirstOrDefault();
+        var csproj = Directory.Exists(projectDir)
+            ? Directory.GetFiles(projectDir, "grassfeeder*.csproj", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive }).FirstOrDefault()
+            : null;
         // The project file name must start with "grassfeeder", and the split below uses its second
         // dot-separated part as the project name, e.g. "GrassFeeder.Weather.csproj" gives
         // "Weather".

@@ -20,10 +20,12 @@ internal class AddProjectCommand : Command
         solutionDir = string.IsNullOrWhiteSpace(solutionDir) ? currentPath : solutionDir;
         var userProfilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         var templatePath = debug
-            ? Path.Join(currentPath, "\\_Template\\Project")
+            ? Path.Join(currentPath, "/_Template/Project")
             : Path.Join(userProfilePath, $"/.dotnet/tools/.store/grassfeedertool/{version}/grassfeedertool/{version}/tools/net7.0/any/_Template/Project");
 
-        var solutionFile = Directory.GetFiles(solutionDir, "GrassFeeder.sln", SearchOption.TopDirectoryOnly);
+        var solutionFile = Directory.Exists(solutionDir)
+            ? Directory.GetFiles(solutionDir, "GrassFeeder.sln", SearchOption.TopDirectoryOnly)
+            : Array.Empty<string>();
         if (solutionFile.Length < 1 && debug == false)
         {
             Console.Error.WriteLine(
@@ -138,8 +140,9 @@ internal class AddProjectCommand : Command
             // Skips the insert when a line already holds the quoted project name.
             if (!lines.Any(l => l.Contains($"\"{completeProjectName}\"")))
             {
-                // Insert the new project entry before the last C# project entry
-                lines.Insert(lastCsProjectGuidIndex, projectEntry);
+                // Insert the new project entry before the last C# project entry, or before the
+                // Global section when the solution holds no C# project entry yet
+                lines.Insert(lastCsProjectGuidIndex >= 0 ? lastCsProjectGuidIndex : lines.FindIndex(l => l.StartsWith("Global")), projectEntry);
             }
         }
         WriteLinesToFile(solutionFile, lines);

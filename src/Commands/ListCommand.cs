@@ -13,7 +13,9 @@ internal class ListCommand : Command
     {
         var currentPath = Directory.GetCurrentDirectory();
         projectDir = string.IsNullOrWhiteSpace(projectDir) ? currentPath : projectDir;
-        var csproj = Directory.GetFiles(projectDir, "grassfeeder*.csproj", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive });
+        var csproj = Directory.Exists(projectDir)
+            ? Directory.GetFiles(projectDir, "grassfeeder*.csproj", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive })
+            : Array.Empty<string>();
         if (csproj.Length < 1)
         {
             Console.Error.WriteLine(

@@ -30,6 +30,18 @@ public class AddProjectCommandTests
     }
 
     [Fact]
+    public void AddsTheFirstCSharpProjectBeforeTheGlobalSection()
+    {
+        var solution = InstalledTool.Scratch();
+        File.WriteAllText(Path.Join(solution, "GrassFeeder.sln"), "Microsoft Visual Studio Solution File, Format Version 12.00\nGlobal\nEndGlobal\n");
+
+        Assert.Contains("Successfully created GrassFeeder.Weather!", _tool.Run(solution, "add", "project", "weather").Out);
+        Assert.Matches(
+            @"= ""GrassFeeder.Weather"", .*\r?\nEndProject\r?\nGlobal\r?\nEndGlobal",
+            File.ReadAllText(Path.Join(solution, "GrassFeeder.sln")));
+    }
+
+    [Fact]
     public void RefusesBlankNamesAndExistingProjects()
     {
         var solution = InstalledTool.NewSolution();
